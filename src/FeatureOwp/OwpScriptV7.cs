@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using CommLayer;
+using Utility;
+
+namespace FeatureOwp
+{
+    /// <summary>
+    /// Adds tunable white and widens the mask to nine bytes.
+    /// </summary>
+    public class OwpScriptV7 : OwpScriptV6
+    {
+        /// <summary>
+        /// Nine bytes give a 72-bit mask, bits 0 to 71.
+        /// </summary>
+        private const byte ENABLED_DATA_LENGTH = 9;
+        private readonly List<FeatureIndex> _additionalFeatureIndexes;
+
+
+        public OwpScriptV7(ICommunicationManager commManager) : base(commManager)
+        {
+            // Bit 67 follows bit 66 used by V6.
+            _additionalFeatureIndexes = new List<FeatureIndex>()
+            {
+                new FeatureIndex(new int[] { 67 },
+                    new string[] { FeatureSet.TunableWhite.FeatureId })
+            };
+        }
+
+        /// <summary>
+        /// Reads, writes and decoding all use 9 bytes from this version on.
+        /// </summary>
+        internal override byte FeatureDataLength
+        { get { return ENABLED_DATA_LENGTH; } }
+
+        /// <summary>
+        /// Feature index lists, mapped by what features they correspond to in the feature list.
+        /// There are multiple feature lists because legacy (existing) devices code enabled
+        /// features differently than newer ones (i.e. DALI).
+        /// </summary>
+        internal override List<FeatureIndex> FeatureIndexes
+        {
+            get
+            {
+                // Base mappings are listed first and this version's entry last.
+                List<FeatureIndex> allFeatures = new List<FeatureIndex>(base.FeatureIndexes);
+                allFeatures.AddRange(_additionalFeatureIndexes);
+
+                return allFeatures;
+            }
+        }
+
+    }
+}
