@@ -149,6 +149,11 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
         {
             ExecuteReadWriteFunction(() => { owpScriptV2.ReadEnabledFeatures(ReadNode); }, FeatureSet.Owp.EnabledFeatures);
         }
+
+        if (Script is OwpScript owpScript)
+        {
+            ExecuteReadWriteFunction(() => { owpScript.ReadPassword(ReadNode); }, FeatureSet.Owp.Password);
+        }
     }
 
     public override void WriteEnabled()

@@ -1,4 +1,5 @@
 using System.Data.Common;
+using System.Linq;
 using DeviceLayerInterface;
 using FeatureGenerics.DataHandler;
 using FeatureGenerics.Interfaces;
@@ -42,6 +43,8 @@ namespace FeatureOwp
 
         public void InitializeViewModel(IDeviceProperties properties, FeatureViewModel viewModel, NetworkNode readNode = null)
         {
+            // One unselected option for each feature that the driver has.
+            ((OwpViewModelData)viewModel).Features.AddRange(properties.FeatureIds.Select(id => new OwpFeature(id)));
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace FeatureOwp
 			: base(commManager)
 		{
 			var data = new DataTable(FeatureSet.Owp.Password);
-			data.Columns.Add(FeatureSet.Owp.Password, typeof(string));
+			data.Columns.Add(FeatureSet.Owp.Password, typeof(byte[]));
 			FeatureData.Add(FeatureSet.Owp.Password, data);
 		}
 
@@ -48,13 +48,13 @@ namespace FeatureOwp
 		protected abstract void HandlePasswordData(CommunicationMessage message);
 
 		/// <summary>
-		/// Adds one row per completed read; callers clear the table first so it holds at most one
-		/// value.
+		/// Adds one row per completed read, the four bytes most significant first; callers clear
+		/// the table first so it holds at most one value.
 		/// </summary>
 		protected void StorePasswordData(uint password)
 		{
 			var curData = FeatureData[FeatureSet.Owp.Password];
-			curData.Rows.Add(password);
+			curData.Rows.Add(new object[] { new[] { (byte)(password >> 24), (byte)(password >> 16), (byte)(password >> 8), (byte)password } });
 		}
 
 		/// <summary>

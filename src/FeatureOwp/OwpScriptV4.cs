@@ -5,10 +5,14 @@ using Utility;
 namespace FeatureOwp
 {
     /// <summary>
-    /// Adds step dimming at bit 64 while keeping the base mask length.
+    /// Adds step dimming at bit 64 and widens the mask to nine bytes.
     /// </summary>
     public class OwpScriptV4 : OwpScriptV3
     {
+        /// <summary>
+        /// Nine bytes give a 72-bit mask, bits 0 to 71.
+        /// </summary>
+        private const byte ENABLED_DATA_LENGTH = 9;
         private readonly List<FeatureIndex> _additionalFeatureIndexes;
 
         public OwpScriptV4(ICommunicationManager commManager) : base(commManager)
@@ -20,6 +24,12 @@ namespace FeatureOwp
                     new string[] { FeatureSet.StepDimming.FeatureId })
             };
         }
+
+        /// <summary>
+        /// Reads, writes and decoding all use 9 bytes from this version on.
+        /// </summary>
+        internal override byte FeatureDataLength
+        { get { return ENABLED_DATA_LENGTH; } }
 
         /// <summary>
         /// Feature index lists, mapped by what features they correspond to in the feature list.

@@ -5,7 +5,7 @@ using Utility;
 namespace FeatureOwp
 {
     /// <summary>
-    /// Adds tunable white and widens the mask to nine bytes.
+    /// Adds tunable white at bit 67, in the nine-byte mask of V4.
     /// </summary>
     public class OwpScriptV7 : OwpScriptV6
     {
@@ -27,7 +27,7 @@ namespace FeatureOwp
         }
 
         /// <summary>
-        /// Reads, writes and decoding all use 9 bytes from this version on.
+        /// Reads, writes and decoding use 9 bytes, as from V4 on.
         /// </summary>
         internal override byte FeatureDataLength
         { get { return ENABLED_DATA_LENGTH; } }

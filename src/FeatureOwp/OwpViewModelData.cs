@@ -82,10 +82,11 @@ namespace FeatureOwp
             foreach (var feature in Features)
             {
                 { feature.Selected = enabledFeatureIds.Contains(feature.FeatureId); }
-                // The main Owp entry is forced on once any feature is selected. Features later in
-                // the list are tested after they have been updated, but earlier ones are tested
-                // with their new values too, so the result depends on list order only for features
-                // that come after the main entry.
+            }
+            foreach (var feature in Features)
+            {
+                // The main Owp entry is forced on once any feature is selected, tested after every
+                // feature has been updated, so the list's order does not matter.
                 if (feature.FeatureId == Utility.FeatureSet.Owp.FeatureId && Features.Any(x => x.Selected)) { feature.Selected = true; }
             }
             InvokeViewModelChanged(false);
