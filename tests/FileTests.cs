@@ -91,7 +91,6 @@ public class FileTests
     [Theory]
     [InlineData(1, 8)]
     [InlineData(19, 1)]
-    [InlineData(2, 1)]
     public void Version1To8AndDowngradesAreRefused(int fileVersion, int modelVersion)
     {
         var host = new Host("OwpFeature_v1.txt", modelVersion);

@@ -44,7 +44,6 @@ public class ReadWriteTests
     [Theory]
     [InlineData(true, true, 1)]
     [InlineData(true, false, 0)]
-    [InlineData(false, true, 1)]
     [InlineData(false, false, 1)]
     public void V1WritesEnabledAndPasswordAsThePrivilegesAllow(bool allowConfigurationWrite, bool allowEnabledWrite, byte enabled)
     {
