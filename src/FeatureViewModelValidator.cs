@@ -122,10 +122,8 @@ internal static class FeatureViewModelValidator
             concreteViewModel.Password3.Value
         };
 
-        // int.Parse throws FormatException on non-numeric text and OverflowException past Int32
-        // range, so a value like "abc" or "99999999999" aborts the whole validation instead of
-        // marking a field.
-        return passwordList.All(x => string.IsNullOrEmpty(x) ? ConstantTable.fa(10) != 0 : int.Parse(x) == value);
+        // An entry that is no Int32, such as "abc" or "99999999999", does not match.
+        return passwordList.All(x => string.IsNullOrEmpty(x) ? ConstantTable.fa(10) != 0 : int.TryParse(x, out var number) && number == value);
     }
 
     /// <summary>
@@ -146,7 +144,7 @@ internal static class FeatureViewModelValidator
             concreteViewModel.Verify3.Value
         };
 
-        return passwordList.All(x => string.IsNullOrEmpty(x) ? ConstantTable.fa(10) != 0 : int.Parse(x) == value);
+        return passwordList.All(x => string.IsNullOrEmpty(x) ? ConstantTable.fa(10) != 0 : int.TryParse(x, out var number) && number == value);
     }
 
     /// <summary>
@@ -248,27 +246,27 @@ internal static class FeatureViewModelValidator
     /// <param name="model">View model data.</param>
     private static void ValidateOwpEnableCodeNotZero(OwpViewModelData model)
     {
-        // The empty check must come first because int.Parse would throw on an empty or null value;
-        // empty fields are handled by the not-empty step.
-        if (!string.IsNullOrEmpty(model.Password0.Value) && int.Parse(model.Password0.Value) > ConstantTable.fa(16))
+        // Empty fields are handled by the not-empty step. A part that is not a whole number of 0 or
+        // more (text, a negative number, or one past the range of uint) is out of range too.
+        if (!string.IsNullOrEmpty(model.Password0.Value) && (!uint.TryParse(model.Password0.Value, out var password0) || password0 > ConstantTable.fa(16)))
         {
             model.Password0.Status = ParameterStatus.InvalidValue;
             model.Password0.StatusMessage = Strings.LocalizedText6;
         }
 
-        if (!string.IsNullOrEmpty(model.Password1.Value) && int.Parse(model.Password1.Value) > ConstantTable.fa(16))
+        if (!string.IsNullOrEmpty(model.Password1.Value) && (!uint.TryParse(model.Password1.Value, out var password1) || password1 > ConstantTable.fa(16)))
         {
             model.Password1.Status = ParameterStatus.InvalidValue;
             model.Password1.StatusMessage = Strings.LocalizedText6;
         }
 
-        if (!string.IsNullOrEmpty(model.Password2.Value) && int.Parse(model.Password2.Value) > ConstantTable.fa(16))
+        if (!string.IsNullOrEmpty(model.Password2.Value) && (!uint.TryParse(model.Password2.Value, out var password2) || password2 > ConstantTable.fa(16)))
         {
             model.Password2.Status = ParameterStatus.InvalidValue;
             model.Password2.StatusMessage = Strings.LocalizedText6;
         }
 
-        if (!string.IsNullOrEmpty(model.Password3.Value) && int.Parse(model.Password3.Value) > ConstantTable.fa(16))
+        if (!string.IsNullOrEmpty(model.Password3.Value) && (!uint.TryParse(model.Password3.Value, out var password3) || password3 > ConstantTable.fa(16)))
         {
             model.Password3.Status = ParameterStatus.InvalidValue;
             model.Password3.StatusMessage = Strings.LocalizedText6;
@@ -283,25 +281,25 @@ internal static class FeatureViewModelValidator
     {
         // Same upper bound as the passwords, so a verification over ConstantTable.fa(16) is
         // flagged even when it matches its password.
-        if (!string.IsNullOrEmpty(model.Verify0.Value) && int.Parse(model.Verify0.Value) > ConstantTable.fa(16))
+        if (!string.IsNullOrEmpty(model.Verify0.Value) && (!uint.TryParse(model.Verify0.Value, out var verify0) || verify0 > ConstantTable.fa(16)))
         {
             model.Verify0.Status = ParameterStatus.InvalidValue;
             model.Verify0.StatusMessage = Strings.LocalizedText6;
         }
 
-        if (!string.IsNullOrEmpty(model.Verify1.Value) && int.Parse(model.Verify1.Value) > ConstantTable.fa(16))
+        if (!string.IsNullOrEmpty(model.Verify1.Value) && (!uint.TryParse(model.Verify1.Value, out var verify1) || verify1 > ConstantTable.fa(16)))
         {
             model.Verify1.Status = ParameterStatus.InvalidValue;
             model.Verify1.StatusMessage = Strings.LocalizedText6;
         }
 
-        if (!string.IsNullOrEmpty(model.Verify2.Value) && int.Parse(model.Verify2.Value) > ConstantTable.fa(16))
+        if (!string.IsNullOrEmpty(model.Verify2.Value) && (!uint.TryParse(model.Verify2.Value, out var verify2) || verify2 > ConstantTable.fa(16)))
         {
             model.Verify2.Status = ParameterStatus.InvalidValue;
             model.Verify2.StatusMessage = Strings.LocalizedText6;
         }
 
-        if (!string.IsNullOrEmpty(model.Verify3.Value) && int.Parse(model.Verify3.Value) > ConstantTable.fa(16))
+        if (!string.IsNullOrEmpty(model.Verify3.Value) && (!uint.TryParse(model.Verify3.Value, out var verify3) || verify3 > ConstantTable.fa(16)))
         {
             model.Verify3.Status = ParameterStatus.InvalidValue;
             model.Verify3.StatusMessage = Strings.LocalizedText6;

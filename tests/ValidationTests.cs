@@ -38,6 +38,11 @@ public class ValidationTests
         Assert.Equal((ParameterStatus.InvalidValue, Strings.LocalizedText6), (above.Password3.Status, above.Password3.StatusMessage));
         Assert.Equal((ParameterStatus.InvalidValue, Strings.LocalizedText6), (above.Verify3.Status, above.Verify3.StatusMessage));
         Assert.Equal(ParameterStatus.Valid, above.Password2.Status);
+
+        var notBytes = Enabled(new[] { "abc", "99999999999", "-1", "4" }, new[] { "abc", "99999999999", "-1", "4" });
+        Assert.All(new[] { notBytes.Password0, notBytes.Password1, notBytes.Password2, notBytes.Verify0, notBytes.Verify1, notBytes.Verify2 },
+            p => Assert.Equal((ParameterStatus.InvalidValue, Strings.LocalizedText6), (p.Status, p.StatusMessage)));
+        Assert.Equal(ParameterStatus.Valid, notBytes.Password3.Status);
     }
 
     [Fact]

@@ -38,7 +38,8 @@ namespace FeatureOwp
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal options share their identifier, so it alone gives the hash code.
+            return FeatureId.GetHashCode();
         }
     }
 }
