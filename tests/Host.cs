@@ -57,7 +57,7 @@ class Host
         Handler.ReadConfiguration();
     }
 
-    public byte[] Bytes(ushort bank, int address, int length) => Driver.Bank(bank).Skip(address).Take(length).ToArray();
+    public byte[] Bytes(ushort bank, int address, int length) => Driver.ReadMemoryBank(bank, address, length, null);
 
     public string[] Selected(OwpViewModelData model) => model.Features.Where(f => f.Selected).Select(f => f.FeatureId).ToArray();
 }

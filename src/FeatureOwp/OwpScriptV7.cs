@@ -9,10 +9,6 @@ namespace FeatureOwp
     /// </summary>
     public class OwpScriptV7 : OwpScriptV6
     {
-        /// <summary>
-        /// Nine bytes give a 72-bit mask, bits 0 to 71.
-        /// </summary>
-        private const byte ENABLED_DATA_LENGTH = 9;
         private readonly List<FeatureIndex> _additionalFeatureIndexes;
 
 
@@ -25,12 +21,6 @@ namespace FeatureOwp
                     new string[] { FeatureSet.TunableWhite.FeatureId })
             };
         }
-
-        /// <summary>
-        /// Reads, writes and decoding use 9 bytes, as from V4 on.
-        /// </summary>
-        internal override byte FeatureDataLength
-        { get { return ENABLED_DATA_LENGTH; } }
 
         /// <summary>
         /// Feature index lists, mapped by what features they correspond to in the feature list.
