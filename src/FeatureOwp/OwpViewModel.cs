@@ -56,8 +56,8 @@ namespace FeatureOwp
             // parameters and each change would otherwise run Validate and raise a property notice
             // per field.
             UnsubscribeEvents();
-            { base.Copy(model); }
-            { SubscribeEvents(); }
+            base.Copy(model);
+            SubscribeEvents();
             // One change notice is raised after the whole copy instead of one per parameter.
             InvokeViewModelChanged(false);
         }
@@ -69,14 +69,14 @@ namespace FeatureOwp
             // new ones get none.
             if (!_subscribed)
             {
-                Parameters[ParameterKeys.Password0Key].ParameterChanged += PropagateParameterChanged;
-                Parameters[ParameterKeys.Password1Key].ParameterChanged += PropagateParameterChanged1;
-                Parameters[ParameterKeys.Password2Key].ParameterChanged += PropagateParameterChanged2;
-                Parameters[ParameterKeys.Password3Key].ParameterChanged += PropagateParameterChanged3;
-                Parameters[ParameterKeys.Verify0Key].ParameterChanged += PropagateParameterChanged4;
-                Parameters[ParameterKeys.Verify1Key].ParameterChanged += PropagateParameterChanged5;
-                Parameters[ParameterKeys.Verify2Key].ParameterChanged += PropagateParameterChanged6;
-                Parameters[ParameterKeys.Verify3Key].ParameterChanged += PropagateParameterChanged7;
+                Parameters[ParameterKeys.Password0Key].ParameterChanged += PropagatePassword0Changed;
+                Parameters[ParameterKeys.Password1Key].ParameterChanged += PropagatePassword1Changed;
+                Parameters[ParameterKeys.Password2Key].ParameterChanged += PropagatePassword2Changed;
+                Parameters[ParameterKeys.Password3Key].ParameterChanged += PropagatePassword3Changed;
+                Parameters[ParameterKeys.Verify0Key].ParameterChanged += PropagateVerify0Changed;
+                Parameters[ParameterKeys.Verify1Key].ParameterChanged += PropagateVerify1Changed;
+                Parameters[ParameterKeys.Verify2Key].ParameterChanged += PropagateVerify2Changed;
+                Parameters[ParameterKeys.Verify3Key].ParameterChanged += PropagateVerify3Changed;
                 _subscribed = true;
             }
         }
@@ -85,14 +85,14 @@ namespace FeatureOwp
         {
             if (_subscribed)
             {
-                Parameters[ParameterKeys.Password0Key].ParameterChanged -= PropagateParameterChanged;
-                Parameters[ParameterKeys.Password1Key].ParameterChanged -= PropagateParameterChanged1;
-                Parameters[ParameterKeys.Password2Key].ParameterChanged -= PropagateParameterChanged2;
-                Parameters[ParameterKeys.Password3Key].ParameterChanged -= PropagateParameterChanged3;
-                Parameters[ParameterKeys.Verify0Key].ParameterChanged -= PropagateParameterChanged4;
-                Parameters[ParameterKeys.Verify1Key].ParameterChanged -= PropagateParameterChanged5;
-                Parameters[ParameterKeys.Verify2Key].ParameterChanged -= PropagateParameterChanged6;
-                Parameters[ParameterKeys.Verify3Key].ParameterChanged -= PropagateParameterChanged7;
+                Parameters[ParameterKeys.Password0Key].ParameterChanged -= PropagatePassword0Changed;
+                Parameters[ParameterKeys.Password1Key].ParameterChanged -= PropagatePassword1Changed;
+                Parameters[ParameterKeys.Password2Key].ParameterChanged -= PropagatePassword2Changed;
+                Parameters[ParameterKeys.Password3Key].ParameterChanged -= PropagatePassword3Changed;
+                Parameters[ParameterKeys.Verify0Key].ParameterChanged -= PropagateVerify0Changed;
+                Parameters[ParameterKeys.Verify1Key].ParameterChanged -= PropagateVerify1Changed;
+                Parameters[ParameterKeys.Verify2Key].ParameterChanged -= PropagateVerify2Changed;
+                Parameters[ParameterKeys.Verify3Key].ParameterChanged -= PropagateVerify3Changed;
                 _subscribed = false;
             }
         }
@@ -101,49 +101,49 @@ namespace FeatureOwp
         /// Each handler revalidates first and then names its own key, so a binding sees the
         /// validation result together with the change.
         /// </summary>
-        private void PropagateParameterChanged(object sender, EventArgs eventArgs)
+        private void PropagatePassword0Changed(object sender, EventArgs eventArgs)
         {
             Validate();
             InvokePropertyChanged(ParameterKeys.Password0Key);
         }
 
-        private void PropagateParameterChanged1(object sender, EventArgs eventArgs)
+        private void PropagatePassword1Changed(object sender, EventArgs eventArgs)
         {
             Validate();
             InvokePropertyChanged(ParameterKeys.Password1Key);
         }
 
-        private void PropagateParameterChanged2(object sender, EventArgs eventArgs)
+        private void PropagatePassword2Changed(object sender, EventArgs eventArgs)
         {
             Validate();
             InvokePropertyChanged(ParameterKeys.Password2Key);
         }
 
-        private void PropagateParameterChanged3(object sender, EventArgs eventArgs)
+        private void PropagatePassword3Changed(object sender, EventArgs eventArgs)
         {
             Validate();
             InvokePropertyChanged(ParameterKeys.Password3Key);
         }
 
-        private void PropagateParameterChanged4(object sender, EventArgs eventArgs)
+        private void PropagateVerify0Changed(object sender, EventArgs eventArgs)
         {
             Validate();
             InvokePropertyChanged(ParameterKeys.Verify0Key);
         }
 
-        private void PropagateParameterChanged5(object sender, EventArgs eventArgs)
+        private void PropagateVerify1Changed(object sender, EventArgs eventArgs)
         {
             Validate();
             InvokePropertyChanged(ParameterKeys.Verify1Key);
         }
 
-        private void PropagateParameterChanged6(object sender, EventArgs eventArgs)
+        private void PropagateVerify2Changed(object sender, EventArgs eventArgs)
         {
             Validate();
             InvokePropertyChanged(ParameterKeys.Verify2Key);
         }
 
-        private void PropagateParameterChanged7(object sender, EventArgs eventArgs)
+        private void PropagateVerify3Changed(object sender, EventArgs eventArgs)
         {
             Validate();
             InvokePropertyChanged(ParameterKeys.Verify3Key);

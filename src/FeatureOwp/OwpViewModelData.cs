@@ -29,8 +29,8 @@ namespace FeatureOwp
             Features = new List<OwpFeature>(model.Features.Select(x => x.Clone()));
             IsEnabledInDriver = model.IsEnabledInDriver;
             EnabledIsRead = model.EnabledIsRead;
-            { InitializeParameterDictionary(); }
-            { base.Copy(model); }
+            InitializeParameterDictionary();
+            base.Copy(model);
         }
 
         #endregion Constructors
@@ -81,7 +81,7 @@ namespace FeatureOwp
         {
             foreach (var feature in Features)
             {
-                { feature.Selected = enabledFeatureIds.Contains(feature.FeatureId); }
+                feature.Selected = enabledFeatureIds.Contains(feature.FeatureId);
             }
             foreach (var feature in Features)
             {
@@ -97,7 +97,7 @@ namespace FeatureOwp
         public override bool EqualsViewModelFromDevice(FeatureViewModel other, bool compareEnable, bool compareConfiguration)
         {
             // A model of another type never compares equal.
-            if (!(other is OwpViewModelData model)) { return false; }
+            if (!(other is OwpViewModelData)) { return false; }
             return EqualsWithParams(other, compareEnable, compareConfiguration);
         }
 
@@ -111,7 +111,7 @@ namespace FeatureOwp
             Features = new List<OwpFeature>(originalViewModel.Features.Select(x => x.Clone()));
             IsEnabledInDriver = originalViewModel.IsEnabledInDriver;
             EnabledIsRead = originalViewModel.EnabledIsRead;
-            { base.Copy(model); }
+            base.Copy(model);
             InvokeViewModelChanged(false);
         }
 
