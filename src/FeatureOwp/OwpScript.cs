@@ -30,17 +30,14 @@ namespace FeatureOwp
 			// this read.
 			FeatureData[FeatureSet.Owp.Password].Clear();
 
-			var action = new Action(() => ReadPasswordData(node));
-			QueueAction(action, FeatureSet.Owp.Password, ReadWriteStatus.ReadInProgress, node);
+			QueueAction(() => ReadPasswordData(node), FeatureSet.Owp.Password, ReadWriteStatus.ReadInProgress, node);
 		}
 
 		public void WritePassword(byte[] password, NetworkNode node, bool allowEnabledWrite)
 		{
-			var curData = FeatureData[FeatureSet.Owp.Password];
-			curData.Clear();
+			FeatureData[FeatureSet.Owp.Password].Clear();
 
-			var action = new Action(() => WritePasswordData(password, node, allowEnabledWrite));
-			QueueAction(action, FeatureSet.Owp.Password, ReadWriteStatus.WriteInProgress, node);
+			QueueAction(() => WritePasswordData(password, node, allowEnabledWrite), FeatureSet.Owp.Password, ReadWriteStatus.WriteInProgress, node);
 		}
 
 		protected abstract void ReadPasswordData(NetworkNode node);

@@ -53,17 +53,14 @@ namespace FeatureOwp
 		{
 			FeatureData[FeatureSet.Owp.Enabled].Clear();
 
-			var action = new Action(() => ReadEnabledData(node));
-			QueueAction(action, FeatureSet.Owp.Enabled, ReadWriteStatus.ReadInProgress, node);
+			QueueAction(() => ReadEnabledData(node), FeatureSet.Owp.Enabled, ReadWriteStatus.ReadInProgress, node);
 		}
 
 		public void WriteEnabled(bool enabled, NetworkNode node, bool allowConfigurationWrite)
 		{
-			var curData = FeatureData[FeatureSet.Owp.Enabled];
-			curData.Clear();
+			FeatureData[FeatureSet.Owp.Enabled].Clear();
 
-			var action = new Action(() => WriteEnabledData(enabled, node, allowConfigurationWrite));
-			QueueAction(action, FeatureSet.Owp.Enabled, ReadWriteStatus.WriteInProgress, node);
+			QueueAction(() => WriteEnabledData(enabled, node, allowConfigurationWrite), FeatureSet.Owp.Enabled, ReadWriteStatus.WriteInProgress, node);
 		}
 
 		protected override void ReadPasswordData(NetworkNode node)
@@ -129,8 +126,7 @@ namespace FeatureOwp
 		private void CompleteEnabledRead(CommunicationMessage message)
 		{
 			// Only a stored value of exactly 1 reads as enabled.
-			var data = message.Data[0];
-			CompleteEnabledRead(data == 1);
+			CompleteEnabledRead(message.Data[0] == 1);
 		}
 
 		private void CompleteEnabledRead(bool enabled)

@@ -93,7 +93,7 @@ namespace FeatureOwp
 
             // The lambda captures the caller's list, so any change to it before the action runs is
             // included in what gets written.
-            QueueAction(() => HandleEnabledData(features, node),
+            QueueAction(() => WriteEnabledData(features, node),
                 FeatureSet.Owp.EnabledFeatures, ReadWriteStatus.Write, node);
         }
 
@@ -120,7 +120,7 @@ namespace FeatureOwp
         /// </summary>
         protected override void HandlePasswordData(CommunicationMessage message)
         {
-            // Password is welded in reverse byte order. Reversal needed.
+            // Password is stored in reverse byte order. Reversal needed.
             var pwdData = new byte[PWD_DATA_LENGTH];
             // Example: bytes 01 02 03 04 on the wire become 04 03 02 01 before conversion.
             pwdData[0] = message.Data[3];
@@ -150,7 +150,7 @@ namespace FeatureOwp
         /// Builds the mask from the selected features and writes it; all other bits are written as
         /// zero, not kept from the device.
         /// </summary>
-        void HandleEnabledData(List<OwpFeature> enabledFeatures, NetworkNode node)
+        void WriteEnabledData(List<OwpFeature> enabledFeatures, NetworkNode node)
         {
             // The buffer and the BitArray match in size, FeatureDataLength bytes and
             // FeatureBitCount bits, so CopyTo fills the buffer exactly.
@@ -168,16 +168,10 @@ namespace FeatureOwp
                     continue;
 
                 // For each bit this feature corresponds to, set that index in our array of bits.
-                for (int i = 0; i < fi.Indexes.Length;)
+                foreach (var bitIndex in fi.Indexes)
                 {
-                    // Isolate actual bit index from array of such bit indexes
-                    int bitIndex = fi.Indexes[i];
-
                     // Set 'enabled' state for this bit
                     bits[bitIndex] = true;
-
-                    // Move to next part of this feature
-                    i += 1;
                 }
             }
 
@@ -203,18 +197,17 @@ namespace FeatureOwp
                 // A feature counts as enabled only when every one of its bits is set. An empty
                 // Indexes array counts as enabled.
                 bool enabled = true;
-                for (int i = 0; i < fi.Indexes.Length;)
+                foreach (var bitIndex in fi.Indexes)
                 {
                     // An index beyond the received data length throws.
-                    enabled &= bits[fi.Indexes[i]];
-                    i += 1;
+                    enabled &= bits[bitIndex];
                 }
 
                 if (enabled)
                     newFeatures.AddRange(fi.FeatureIds);
             }
 
-            WriteEnabledFeatures(newFeatures);
+            StoreEnabledFeatures(newFeatures);
         }
 
         /// <summary>
@@ -236,7 +229,7 @@ namespace FeatureOwp
             }
         }
 
-        void WriteEnabledFeatures(List<string> features)
+        void StoreEnabledFeatures(List<string> features)
         {
             // The whole ID list goes into one row as a single column value.
             FeatureData[FeatureSet.Owp.EnabledFeatures].Rows
