@@ -28,15 +28,12 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
 
     public FeatureData GetFeatureData(bool allowSaving)
     {
-        FeatureItemData featureItemData;
         var data = new FeatureData(FeatureId, Model.FeatureIdExtension, Model.FeatureVersion);
         // For an invalid model, an error is raised and the FeatureData is returned without any
         // items.
         if (!Model.IsValid)
         {
-            var errorMessage = string.Format(FeatureGenerics.FeatureGenericStrings.DataHandler_Error_FeatureDataIsInvalid, FeatureId);
-            string innerErrorMessage = null;
-            InvokeErrorMessage(errorMessage, innerErrorMessage);
+            InvokeErrorMessage(string.Format(FeatureGenerics.FeatureGenericStrings.DataHandler_Error_FeatureDataIsInvalid, FeatureId), null);
             return data;
         }
 
@@ -49,7 +46,7 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
                 var table = new DataTable(FeatureSet.Owp.Enabled);
                 table.Columns.Add(FeatureSet.Owp.Enabled, typeof(bool));
                 table.Rows.Add(ModelDetail.FeatureEnabled);
-                featureItemData = new FeatureItemData()
+                var featureItemData = new FeatureItemData()
                 {
                     ItemName = FeatureSet.Owp.Enabled,
                     FeatureData = table,
@@ -74,7 +71,7 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
                         table.Rows.Add(feature.FeatureId);
                     }
                 }
-                featureItemData = new FeatureItemData()
+                var featureItemData = new FeatureItemData()
                 {
                     ItemName = FeatureSet.Owp.EnabledFeatures,
                     FeatureData = table,
@@ -89,17 +86,16 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
 
     public FeatureViewModel SetFeatureData(FeatureData data, bool allowLoadingEnabled, bool allowLoadingConfiguration)
     {
-        var fd = Model.FeatureVersion;
         IFeatureConversion featureConversion = new OwpFeatureConversion();
 
         // The loaded data is converted toward the model's version first. Data that cannot be
         // converted, or whose conversion throws, is rejected with null.
-        if (featureConversion.ConversionPossible(data, fd))
+        if (featureConversion.ConversionPossible(data, Model.FeatureVersion))
         {
             var conversionLogs = new List<string>();
             try
             {
-                featureConversion.ConvertData(data, fd, conversionLogs);
+                featureConversion.ConvertData(data, Model.FeatureVersion, conversionLogs);
             }
             catch (Exception)
             {
@@ -167,21 +163,21 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
     public override void WriteConfiguration()
     {
         var concreteModel = (OwpViewModel)Model;
-        if (Script is OwpScriptV1 owpScriptV1)
+        if (Script is OwpScriptV1)
         {
             // in V1: write password if feature is enabled
             if (concreteModel.FeatureEnabled)
             {
                 // In V1 the password is written only for an enabled feature. The enabled flag
                 // itself is written by WriteEnabled.
-                WriteV2Password((OwpViewModelData)concreteModel);
+                WritePassword(concreteModel);
             }
         }
 
         if (Script is OwpScriptV2 owpScriptV2)
         {
             // state not read and password incomplete -> read enabled features first to confirm
-            if (!concreteModel.EnabledIsRead && !HasPasswordSet((OwpViewModelData)concreteModel))
+            if (!concreteModel.EnabledIsRead && !IsPasswordComplete(concreteModel))
             {
                 if (concreteModel.Features.Any(f => f.Selected))
                 {
@@ -194,13 +190,13 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
                 }
             }
 
-            WriteEnabledFeatures((OwpViewModelData)concreteModel);
+            WriteEnabledFeatures(concreteModel);
         }
     }
 
     public override void HandleFeatureDataReceived(string featureName)
     {
-        DataTable featureDataFromGui = Script.GetData(featureName);
+        DataTable featureDataFromDevice = Script.GetData(featureName);
         if (_validateBeforeWriteAction)
         {
             // The flag is cleared before handling, so each deferred write runs only once, even if
@@ -210,34 +206,33 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
             {
                 // A non-empty list from the device means the feature is currently enabled there.
                 // That state is stored before validating and writing.
-                var flags = (List<string>)featureDataFromGui.Rows[0][FeatureSet.Owp.EnabledFeatures];
-                WriteEnabledIsEnabled(flags.Any());
+                var flags = (List<string>)featureDataFromDevice.Rows[0][FeatureSet.Owp.EnabledFeatures];
+                RecordEnabledInDriver(flags.Any());
                 ModelDetail.Validate();
                 WriteEnabledFeatures(ModelDetail);
-                return;
             }
             return;
         }
 
         if (featureName == FeatureSet.Owp.Enabled)
         {
-            var isEnabled = (bool)featureDataFromGui.Rows[0][FeatureSet.Owp.Enabled];
+            var isEnabled = (bool)featureDataFromDevice.Rows[0][FeatureSet.Owp.Enabled];
             // The device's enabled state goes into TempModel, and EnabledIsRead is set only after
             // a successful read.
             TempModelDetail.FeatureEnabled = isEnabled;
-            WriteEnabledIsEnabled(isEnabled);
+            RecordEnabledInDriver(isEnabled);
         }
         else if (featureName == FeatureSet.Owp.EnabledFeatures)
         {
-            var features = (List<string>)featureDataFromGui.Rows[0][FeatureSet.Owp.EnabledFeatures];
+            var features = (List<string>)featureDataFromDevice.Rows[0][FeatureSet.Owp.EnabledFeatures];
             TempModelDetail.SetEnabledFeatures(features, true);
-            WriteEnabledIsEnabled(features.Any());
+            RecordEnabledInDriver(features.Any());
         }
         else if (featureName == FeatureSet.Owp.Password)
         {
             // The device returns the password as four bytes. Each one is shown as a decimal
             // string, for example 7 becomes "7".
-            var password = (byte[])featureDataFromGui.Rows[0][FeatureSet.Owp.Password];
+            var password = (byte[])featureDataFromDevice.Rows[0][FeatureSet.Owp.Password];
             TempModelDetail.Password0.Value = password[0].ToString(CultureInfo.InvariantCulture);
             TempModelDetail.Password1.Value = password[1].ToString(CultureInfo.InvariantCulture);
             TempModelDetail.Password2.Value = password[2].ToString(CultureInfo.InvariantCulture);
@@ -248,7 +243,7 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
     /// <summary>
     /// All four parts must be non-empty. A null part counts as unset.
     /// </summary>
-    static bool HasPasswordSet(OwpViewModelData model)
+    static bool IsPasswordComplete(OwpViewModelData model)
     {
         return !string.IsNullOrEmpty(model.Password0.Value) && !string.IsNullOrEmpty(model.Password1.Value) && !string.IsNullOrEmpty(model.Password2.Value) && !string.IsNullOrEmpty(model.Password3.Value);
     }
@@ -257,7 +252,7 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
     /// At least one part must differ from string.Empty. A null part compares unequal, so it counts
     /// as set here.
     /// </summary>
-    static bool IsPasswordSet(OwpViewModelData model)
+    static bool IsAnyPasswordPartSet(OwpViewModelData model)
     {
         return model.Password0.Value != string.Empty || model.Password1.Value != string.Empty || model.Password2.Value != string.Empty || model.Password3.Value != string.Empty;
     }
@@ -277,13 +272,13 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
 
         // The password is sent only when features are selected and either all four parts are
         // filled or the device does not report the feature as enabled.
-        if (ModelDetail.Features.Any(f => f.Selected) && (HasPasswordSet(ModelDetail) || !ModelDetail.IsEnabledInDriver))
+        if (ModelDetail.Features.Any(f => f.Selected) && (IsPasswordComplete(ModelDetail) || !ModelDetail.IsEnabledInDriver))
         {
             // Nothing is written if every part is empty. Partly filled parts go out with 0 for
             // each empty part.
-            if (IsPasswordSet(concreteModel))
+            if (IsAnyPasswordPartSet(concreteModel))
             {
-                WriteV2Password(ModelDetail);
+                WritePassword(ModelDetail);
             }
         }
         else
@@ -297,7 +292,7 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
         ExecuteReadWriteFunction(() => { owpScriptV2.WriteEnabledFeatures(ModelDetail.Features, WriteNode); }, FeatureSet.Owp.EnabledFeatures);
     }
 
-    void WriteV2Password(OwpViewModelData viewModel)
+    void WritePassword(OwpViewModelData viewModel)
     {
         // Empty parts become 0, for example "12", "", "7", "255" gives {12, 0, 7, 255}. byte.Parse
         // throws on text outside 0 to 255 or on non-digits.
@@ -341,7 +336,7 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
         data.ItemData.Add(itemData.ItemName, itemData);
     }
 
-    void WriteEnabledIsEnabled(bool isEnabled)
+    void RecordEnabledInDriver(bool isEnabled)
     {
         // The device state is recorded only when the last read or write succeeded, so a failed
         // read never marks the state as read.
@@ -418,7 +413,6 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
                 var passwordData = data.ItemData[FeatureSet.Owp.Password];
                 var passwordInternal = (string)passwordData.FeatureData.Rows[0][FeatureSet.Owp.Password];
 
-                byte[] password;
                 // An empty stored password means no password: all password and verify fields are
                 // cleared.
                 if (passwordInternal == string.Empty)
@@ -434,7 +428,7 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
                 }
                 else
                 {
-                    password = ConversionDllWrapper.DeConvert(passwordInternal);
+                    var password = ConversionDllWrapper.DeConvert(passwordInternal);
                     tempModel.Password0.Value = password[0].ToString(CultureInfo.InvariantCulture);
                     tempModel.Password1.Value = password[1].ToString(CultureInfo.InvariantCulture);
                     tempModel.Password2.Value = password[2].ToString(CultureInfo.InvariantCulture);
@@ -447,9 +441,7 @@ internal class OwpDataHandler : FeatureDataHandlerBase, IFileDataHandler
             }
             else
             {
-                var errorMessage = string.Format(FeatureGenerics.FeatureGenericStrings.DataHandler_Error_WhileLoadingFeatureValues, FeatureId);
-                string innerErrorMessage = null;
-                InvokeErrorMessage(errorMessage, innerErrorMessage);
+                InvokeErrorMessage(string.Format(FeatureGenerics.FeatureGenericStrings.DataHandler_Error_WhileLoadingFeatureValues, FeatureId), null);
                 return false;
             }
         }
