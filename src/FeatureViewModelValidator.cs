@@ -65,10 +65,10 @@ internal static class FeatureViewModelValidator
         ValidatePasswordAndVerification(owpViewModelData);
 
         // Check the range of the passwords.
-        ValidateOwpEnableCodeNotZero(owpViewModelData);
+        ValidateOwpEnableCodeRange(owpViewModelData);
 
         // Check the range of the verifications.
-        ValidateOwpVerifyCodeNotZero(owpViewModelData);
+        ValidateOwpVerifyCodeRange(owpViewModelData);
 
         // Check Password/Verify parameters
         ValidatePasswordVerifyParameters(owpViewModelData);
@@ -132,11 +132,11 @@ internal static class FeatureViewModelValidator
     /// <param name="value">Value to check against.</param>
     /// <param name="concreteViewModel">View model data.</param>
     /// <returns>True or false based on if all parameters are the same value.</returns>
-    private static bool AreVerifyValues(int value, OwpViewModelData concreteViewModel)
+    private static bool IsValueSetInAllVerifyParameters(int value, OwpViewModelData concreteViewModel)
     {
         // The same four-slot rule applies to the verification fields, so empty entries follow
         // ConstantTable.fa(10) exactly as the passwords do.
-        List<string> passwordList = new List<string>()
+        List<string> verifyList = new List<string>()
         {
             concreteViewModel.Verify0.Value,
             concreteViewModel.Verify1.Value,
@@ -144,7 +144,7 @@ internal static class FeatureViewModelValidator
             concreteViewModel.Verify3.Value
         };
 
-        return passwordList.All(x => string.IsNullOrEmpty(x) ? ConstantTable.fa(10) != 0 : int.TryParse(x, out var number) && number == value);
+        return verifyList.All(x => string.IsNullOrEmpty(x) ? ConstantTable.fa(10) != 0 : int.TryParse(x, out var number) && number == value);
     }
 
     /// <summary>
@@ -244,7 +244,7 @@ internal static class FeatureViewModelValidator
     /// Validates whether the password values are within a valid range.
     /// </summary>
     /// <param name="model">View model data.</param>
-    private static void ValidateOwpEnableCodeNotZero(OwpViewModelData model)
+    private static void ValidateOwpEnableCodeRange(OwpViewModelData model)
     {
         // Empty fields are handled by the not-empty step. A part that is not a whole number of 0 or
         // more (text, a negative number, or one past the range of uint) is out of range too.
@@ -277,7 +277,7 @@ internal static class FeatureViewModelValidator
     /// Validates whether the verification values are within a valid range.
     /// </summary>
     /// <param name="model">View model data.</param>
-    private static void ValidateOwpVerifyCodeNotZero(OwpViewModelData model)
+    private static void ValidateOwpVerifyCodeRange(OwpViewModelData model)
     {
         // Same upper bound as the passwords, so a verification over ConstantTable.fa(16) is
         // flagged even when it matches its password.
@@ -342,7 +342,7 @@ internal static class FeatureViewModelValidator
 
         // Verification fields are judged apart from the passwords, so one set can be flagged while
         // the other is not.
-        if (AreVerifyValues(ConstantTable.fa(10), model))
+        if (IsValueSetInAllVerifyParameters(ConstantTable.fa(10), model))
         {
             model.Verify0.Status = ParameterStatus.InvalidValue;
             model.Verify1.Status = ParameterStatus.InvalidValue;
@@ -356,7 +356,7 @@ internal static class FeatureViewModelValidator
 
         // Early return keeps the last block's shape; reaching the code below means all four
         // verification values equal ConstantTable.fa(16), or are empty when fa(10) is non-zero.
-        if (!AreVerifyValues(ConstantTable.fa(16), model))
+        if (!IsValueSetInAllVerifyParameters(ConstantTable.fa(16), model))
         {
             return;
         }
