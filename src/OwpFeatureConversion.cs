@@ -74,7 +74,7 @@ class OwpFeatureConversion : IFeatureConversion
 
   private static void ConvertFromV1(FeatureData data)
   {
-    // Version 11 is set before ConvertToVersion7 runs, even though that method's name says 7.
+    // Version 11 is set before the enabled flag is replaced by the list of features.
     data.FeatureVersion = 11;
 
     // Create list of features
@@ -92,9 +92,9 @@ class OwpFeatureConversion : IFeatureConversion
     // Enabled
     bool owpEnabled = (bool)data.ItemData[FeatureSet.Owp.Enabled].FeatureData.Rows[0][FeatureSet.Owp.Enabled];
 
-    // ConvertToVersion7 must run before the flag is removed, because its value has already been
-    // read into owpEnabled.
-    ConvertToVersion7(data, owpFeatures, owpEnabled);
+    // ReplaceEnabledWithFeatures must run before the flag is removed, because its value has
+    // already been read into owpEnabled.
+    ReplaceEnabledWithFeatures(data, owpFeatures, owpEnabled);
 
     // Remove enable from data as it is not in this version anymore
     data.ItemData.Remove(FeatureSet.Owp.Enabled);
@@ -123,7 +123,7 @@ class OwpFeatureConversion : IFeatureConversion
     // Enabled
     bool owpEnabled = (bool)data.ItemData[FeatureSet.Owp.Enabled].FeatureData.Rows[0][FeatureSet.Owp.Enabled];
 
-    ConvertToVersion7(data, owpFeatures, owpEnabled);
+    ReplaceEnabledWithFeatures(data, owpFeatures, owpEnabled);
 
     // Remove enable from data as it is not in this version anymore
     data.ItemData.Remove(FeatureSet.Owp.Enabled);
@@ -160,11 +160,11 @@ class OwpFeatureConversion : IFeatureConversion
   /// <param name="data">Data to convert.</param>
   /// <param name="owpFeatures">List of features.</param>
   /// <param name="owpEnabled">Is the feature enabled.</param>
-  private static void ConvertToVersion7(FeatureData data, List<string> owpFeatures, bool owpEnabled)
+  private static void ReplaceEnabledWithFeatures(FeatureData data, List<string> owpFeatures, bool owpEnabled)
   {
     // Convert EnabledFeatures to a table item
     DataTable enabledFeatures = new DataTable(FeatureSet.Owp.EnabledFeatures);
-    DataColumn colEnabledFeatures = enabledFeatures.Columns.Add(FeatureSet.Owp.EnabledFeatures, typeof(string));
+    enabledFeatures.Columns.Add(FeatureSet.Owp.EnabledFeatures, typeof(string));
     // When protection was on, every listed feature counts as enabled. When it was off, the list
     // stays empty and the password is stored as empty.
     if (owpEnabled)
@@ -190,12 +190,12 @@ class OwpFeatureConversion : IFeatureConversion
     }
 
     // Add feature data
-    FeatureItemData item3 = new FeatureItemData
+    FeatureItemData itemEnabledFeatures = new FeatureItemData
     {
       ItemName = FeatureSet.Owp.EnabledFeatures,
       FeatureData = enabledFeatures
     };
-    data.ItemData.Add(item3.ItemName, item3);
+    data.ItemData.Add(itemEnabledFeatures.ItemName, itemEnabledFeatures);
   }
   #endregion
 }
